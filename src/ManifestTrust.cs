@@ -7,7 +7,7 @@ namespace Game_Updater
 {
     internal static class ManifestTrust
     {
-        private const string PUBLIC_KEY_XML_B64 = "";
+        private const string PUBLIC_KEY_XML_B64 = "PFJTQUtleVZhbHVlPjxNb2R1bHVzPjBWdk5ZWDVqc2JXS3U5WXVxK3NkbmJBb2ZhazBXMlR0Qm1xYkhCTVR2anBYdEx2MjF2Y2pCZ2N6QWhXcm1laEdwdVZXVlZDZU5nTlNpYmhta2huWmFWSGFlQWZmdzl6U05ibkV3SnY2QVllZFJIcGZxc3oxWVNjNTM0emQyMlhXZWNVUW1aS1I5UVJwS21JN0NnK3d6TDhIbldEdWRFZ1EzYWIwSjNORzEzZUVXeFBqRW5mY21kaUtWZTVQMVk3UXVlWGtFMjJtdWdKdm5STE0vazRibUU2bDhyamFZRFFDbytub2c5TmtWbW13VWwyTFVTVksvOE0rS0pmV0lHbHNIV0o0ejRyWmYxSVBsbEs5b0h6Y0s0VFNzS1RlL3l2UFQ3MW16NWt3Ty9iTDFKSVFHeGMvZG1OZSsyMncyVEdKK2ZqQjVreGlCdVdXWml6RGFJajh4dz09PC9Nb2R1bHVzPjxFeHBvbmVudD5BUUFCPC9FeHBvbmVudD48L1JTQUtleVZhbHVlPg==";
         public const long MaxSignedFileBytes = 16L * 1024L * 1024L;
 
         public static bool VerifyFile(string filePath, string signatureBase64)
