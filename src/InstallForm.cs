@@ -16,7 +16,7 @@ namespace Game_Updater
         private readonly NostalgicButton cancel = new NostalgicButton();
         private readonly NostalgicProgressBar progress = new NostalgicProgressBar();
         private readonly Label status = new Label();
-        private volatile bool copying;
+        private bool copying;
         private volatile bool cancelRequested;
 
         public InstallForm()
