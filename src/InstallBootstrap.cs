@@ -25,7 +25,7 @@ namespace Game_Updater
         /// <summary>
         /// Only these top-level files are ever deleted from the source.
         /// </summary>
-        private static readonly string[] SourceCleanupFiles = new[] { "MimeTec.exe", "launcher.ini", "Instalador.exe", "RenraRa.ico", "background_music.mp3" };
+        private static readonly string[] SourceCleanupFiles = new[] { InstalledLauncherName, "launcher.ini", "Instalador.exe", "RenraRa.ico", "background_music.mp3" };
 
         /// <summary>
         /// Comprueba si el launcher se está ejecutando dentro del destino de instalación. Compara
