@@ -333,18 +333,12 @@ namespace Game_Updater
             {
                 pointer = File.ReadAllText(pointerPath);
             }
-            catch
-            {
-                pointer = null;
-            }
+            catch { }
             try
             {
                 token = File.ReadAllText(CleanupTokenPath);
             }
-            catch
-            {
-                token = null;
-            }
+            catch { }
             // La marca es de un solo uso: se elimina se actúe o no.
             try { File.Delete(pointerPath); } catch { }
             try { File.Delete(CleanupTokenPath); } catch { }
