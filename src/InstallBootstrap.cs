@@ -509,7 +509,7 @@ namespace Game_Updater
             if (!replaced)
                 lines.Insert(0, "InstallRoot=" + installRoot);
 
-            File.WriteAllLines(iniPath, lines.ToArray(), Encoding.UTF8);
+            File.WriteAllLines(iniPath, lines, Encoding.UTF8);
         }
 
         private static long MeasureTree(string root)
